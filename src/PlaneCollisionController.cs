@@ -109,7 +109,7 @@ public class PlaneCollisionController : MonoBehaviour
                 }
             }
         }
-        pC.CallCmdSpawnObjects(transform.name, transform.position, transform.rotation, true);
+        pC.CmdSpawnObjects(transform.name, transform.position, transform.rotation, true);
     }
 
     private void DestroyedNotBody()
@@ -134,6 +134,6 @@ public class PlaneCollisionController : MonoBehaviour
         {
             pC.rudderGone = true;
         }
-        pC.CallCmdSpawnObjects(transform.name, transform.position, transform.rotation, false);
+        pC.CmdSpawnObjects(transform.name, transform.position, transform.rotation, false);
     }
 }

@@ -124,4 +124,16 @@ public partial class ServerController : NetworkBehaviour {
 	public void UpdatePlayerSettings(PlayerStatList _pSL) {
 		CmdUpdatePlayerSettings(_pSL);
 	}
+
+	private void OnListChanged(SyncListPlayerStatList.Operation op, int index) {
+		if (op == SyncListPlayerStatList.Operation.OP_ADD && _syncPlayerStats[index].playerID == thisNetID) {
+			PlayerStatList p = _syncPlayerStats[index];
+			planeController.isAlive = p.isAlive;
+			planeController.eL.gameObject.GetComponent<PlaneCollisionController>().isAttached = p.eA;
+			planeController.body.gameObject.GetComponent<PlaneCollisionController>().isAttached = p.bA;
+			planeController.propellorTR.gameObject.GetComponent<PlaneCollisionController>().isAttached = p.pA;
+			planeController.wing.gameObject.GetComponent<PlaneCollisionController>().isAttached = p.wA;
+			planeController.rudder.gameObject.GetComponent<PlaneCollisionController>().isAttached = p.rA;
+		}
+	}
 }
