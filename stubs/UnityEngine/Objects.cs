@@ -180,10 +180,10 @@ namespace UnityEngine
             }
         }
 
-        // Those of destroyed behaviours stop.
+        // Those of destroyed behaviours stop; waits are counted in whole frames.
         internal static void RunCoroutines()
         {
-            var due = routines.Where(r => !r.owner || Time.now >= r.at).ToList();
+            var due = routines.Where(r => !r.owner || Time.now >= r.at - Time.fixedDeltaTime / 2).ToList();
             routines.RemoveAll(due.Contains);
             foreach (var r in due.Where(r => r.owner))
             {
