@@ -80,10 +80,9 @@ namespace UnityEngine
         // The tile under a point and the ground's height there.
         internal static Terrain Under(Vector3 point, Terrain[] tiles, out float ground)
         {
-            Vector3 corner = Vector3.zero;
-            Terrain tile = tiles.FirstOrDefault(t => (corner = t.transform.position).x <= point.x && point.x < corner.x + t.size
-                && corner.z <= point.z && point.z < corner.z + t.size);
-            ground = tile ? corner.y + tile.SampleHeight(point) : float.NegativeInfinity;
+            Terrain tile = tiles.FirstOrDefault(t => t.transform.position.x <= point.x && point.x < t.transform.position.x + t.size
+                && t.transform.position.z <= point.z && point.z < t.transform.position.z + t.size);
+            ground = tile ? tile.transform.position.y + tile.SampleHeight(point) : float.NegativeInfinity;
             return tile;
         }
     }
