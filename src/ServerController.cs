@@ -82,7 +82,7 @@ public partial class ServerController : NetworkBehaviour {
 				}
 				else {
 					Debug.Log(pC.netId);
-					CmdAddPlayer(_syncPlayerStats, pC.netId, false,
+					CmdAddPlayer(pC.netId, false,
 						pC.eL.gameObject.GetComponent<PlaneCollisionController>().isAttached,
 						pC.body.gameObject.GetComponent<PlaneCollisionController>().isAttached,
 						pC.propellorTR.gameObject.GetComponent<PlaneCollisionController>().isAttached,
@@ -94,8 +94,8 @@ public partial class ServerController : NetworkBehaviour {
 	}
 
 	[Command]
-	private void CmdAddPlayer(SyncListPlayerStatList sL, NetworkInstanceId idIn, bool aliveIn, bool eAIN, bool bAIN, bool pAIN, bool wAIN, bool rAIN) {
-		AddPlayer(sL, idIn, aliveIn, eAIN, bAIN, pAIN, wAIN, rAIN);
+	private void CmdAddPlayer(NetworkInstanceId idIn, bool aliveIn, bool eAIN, bool bAIN, bool pAIN, bool wAIN, bool rAIN) {
+		AddPlayer(_syncPlayerStats, idIn, aliveIn, eAIN, bAIN, pAIN, wAIN, rAIN);
 	}
 
 	private void AddPlayer(SyncListPlayerStatList sL, NetworkInstanceId idIn, bool aliveIn, bool eAIN, bool bAIN, bool pAIN, bool wAIN, bool rAIN) {
@@ -113,6 +113,9 @@ public partial class ServerController : NetworkBehaviour {
 
 	[Command]
 	private void CmdUpdatePlayerSettings(PlayerStatList pSL) {
+		if (pSL.playerID != netId) {
+			return;
+		}
 		try {
 			int i = _syncPlayerStats.IndexOf(_syncPlayerStats.ToList().Find(x => x.playerID == pSL.playerID));
 			_syncPlayerStats.RemoveAt(i);//dangerous

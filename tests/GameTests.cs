@@ -253,6 +253,7 @@ public class GameTests
         Assert.False(s.joined.wing.GetComponent<PlaneCollisionController>().isAttached);
         s.local.sC.UpdatePlayerSettings(Entry(s.joined, true, true));
         Assert.False(s.joined.isAlive);
+        Assert.DoesNotContain(s.local.sC._syncPlayerStats, e => e.playerID == s.joined.netId && e.isAlive);
         Assert.True(s.local.isAlive);
         s.joined.sC.UpdatePlayerSettings(Entry(s.joined, true, true));
         Assert.True(s.joined.isAlive);

@@ -32,6 +32,25 @@ namespace UnityEngine.Networking
         public bool isServer;
         public bool isLocalPlayer;
         public bool hasAuthority;
+        public NetworkConnection connectionToClient = new NetworkConnection();
+    }
+
+    // The host's own connection: server and client share one clock.
+    public class NetworkConnection
+    {
+        public int hostId = -1;
+        public int connectionId;
+    }
+
+    public static class NetworkTransport
+    {
+        public static int GetNetworkTimestamp() => (int)(Time.now * 1000);
+
+        public static int GetRemoteDelayTimeMS(int hostId, int connectionId, int remoteTime, out byte error)
+        {
+            error = 0;
+            return GetNetworkTimestamp() - remoteTime;
+        }
     }
 
     public class NetworkBehaviour : MonoBehaviour
@@ -41,6 +60,7 @@ namespace UnityEngine.Networking
         public bool isServer => identity.isServer;
         public bool isLocalPlayer => identity.isLocalPlayer;
         public bool hasAuthority => identity.hasAuthority;
+        public NetworkConnection connectionToClient => identity.connectionToClient;
     }
 
     public static class NetworkServer

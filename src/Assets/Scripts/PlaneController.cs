@@ -262,7 +262,7 @@ public class PlaneController : NetworkBehaviour {
 
                 if (isFiring && fireBrake >= frameFireBrake)
                 {
-                    CmdSpawnBullets(gameObject, speeds[0], rb.angularVelocity, Time.time);
+                    CmdSpawnBullets(gameObject, speeds[0], rb.angularVelocity, NetworkTransport.GetNetworkTimestamp());
                     fireBrake = 0;
                 }
              }
@@ -484,9 +484,9 @@ public class PlaneController : NetworkBehaviour {
         }
     }
     [Command]
-    public void CmdSpawnBullets(GameObject plane, float speed, Vector3 rVel, float calledTime)
+    public void CmdSpawnBullets(GameObject plane, float speed, Vector3 rVel, int calledTime)
     {
-        float timeDiff = ((calledTime - Time.time)/10000);
+        float timeDiff = ((-NetworkTransport.GetRemoteDelayTimeMS(connectionToClient.hostId, connectionToClient.connectionId, calledTime, out byte error) / 1000f)/10000);
         Debug.Log(timeDiff);
         Vector3[] offsetPos = new Vector3[4] {new Vector3(20 + speed*timeDiff, 0, 6), new Vector3(20 + speed*timeDiff,0,-6), new Vector3(20+speed*timeDiff, 2, 0), new Vector3(20+speed*timeDiff, -2, 0) };
         Vector3[] dispersionOffsetForces = new Vector3[4] { new Vector3(0, 0, 5), new Vector3(0,0,-5), new Vector3(0,5, 0), new Vector3(0,-5,0)};
