@@ -625,7 +625,7 @@ public class PlaneController : NetworkBehaviour {
         }
         else if (speed > 70)
         {
-            output = output = 1 / (1 + Mathf.Exp((speed - 60*2) / 2));
+            output = 1 / (1 + Mathf.Exp((speed - 60*2) / 2));
         }
     return output;
     }
