@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using System.Linq;
 
-public partial class ServerController : NetworkBehaviour {
+public class ServerController : NetworkBehaviour {
 	public class SyncListPlayerStatList : SyncListStruct<PlayerStatList> {
 		public override void SerializeItem(NetworkWriter writer, PlayerStatList item) {
 			writer.Write(item.playerID);
@@ -52,7 +52,7 @@ public partial class ServerController : NetworkBehaviour {
 		if (isServer) {
 			List<GameObject> tempList = new List<GameObject>(GameObject.FindGameObjectsWithTag("NonLocalPlayer"));
 			tempList.Add(this.gameObject);
-			foreach (GameObject objIn in tempList.ToArray()) {
+			foreach (GameObject objIn in tempList) {
 				PlaneController pAdd = objIn.GetComponent<PlaneController>();
 				AddPlayer(_syncPlayerStats, pAdd.netId, false, 
 					pAdd.eL.gameObject.GetComponent<PlaneCollisionController>().isAttached,
@@ -68,7 +68,7 @@ public partial class ServerController : NetworkBehaviour {
 	void Update() {
 		List<GameObject> playersToUpdate = new List<GameObject>(GameObject.FindGameObjectsWithTag("NonLocalPlayer"));
 
-		foreach (GameObject obj in playersToUpdate.ToArray()) {
+		foreach (GameObject obj in playersToUpdate) {
 			PlaneController pC = obj.GetComponent<PlaneController>();
 			if (!_syncPlayerStats.ToList().Any(x => x.playerID == pC.netId)) {
 				if (isServer) {
